@@ -36,6 +36,8 @@ namespace TellaLio
         public void Place(double x, double y, double w, double h) { SetBounds(Theme.Px(x), Theme.Px(y), Theme.Px(w), Theme.Px(h)); }
     }
 
+    public enum BStyle { Primary, Card, Small, Link }
+
     /// <summary>Button: primary / card / row.</summary>
     public class CButton : Surface
     {

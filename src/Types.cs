@@ -24,7 +24,9 @@ public class LogHost : Surface
 }
 
 public class Msg
-{ public string Kind, A, B, C; public Msg(string kind, string a, string b, string c) { Kind = kind; A = a; B = b; C = c; } }
+{ public string Kind, A, B, C; public Msg(string kind, string a, string b, string c) { Kind = kind; A = a; B = b; C = c; }
+  public Msg(string kind, string a, string b) : this(kind, a, b, null) { }
+  public Msg(string kind, string a) : this(kind, a, null, null) { } }
 
 public static class Env
 {

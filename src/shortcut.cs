@@ -25,4 +25,14 @@ namespace TellaLio
             finally { if (oLink != null) Marshal.ReleaseComObject(oLink); }
         }
     }
+
+    // The Windows Shell's link object; Mono has no COM, so creating it throws there.
+    [ComImport, Guid("00021401-0000-0000-C000-000000000046")]
+    internal class ShellLinkCo { }
+
+    [ComImport, InterfaceType(ComInterfaceType.InterfaceIsIUnknown), Guid("000214F9-0000-0000-C000-000000000046")]
+    internal interface IShellLinkW
+    {
+        void GetPath([Out, MarshalAs(UnmanagedType.LPWStr)] StringBuilder pszFile, int cch, IntPtr pfd, int fFlags);
+    }
 }
