@@ -141,24 +141,23 @@ namespace TellaLio.Tests
             }
         }
 
-        // A one-shot HTTP server on 127.0.0.1 that answers each request with the given reply.
-        static string Serve(string head, int body, int times)
+        // A one-shot HTTP server on 127.0.0.1 that answers one request with the given reply.
+        static string Serve(string head, int body)
         {
             var l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();
             byte[] reply = Encoding.ASCII.GetBytes(head + "Content-Length: " + body + "\r\nConnection: close\r\n\r\n").Concat(new byte[body]).ToArray();
             new Thread(() =>
             {
-                for (int i = 0; i < times; i++)
-                    using (var c = l.AcceptTcpClient())
-                    using (var s = c.GetStream())
-                    {
-                        var req = new StringBuilder();
-                        var buf = new byte[4096];
-                        while (!req.ToString().Contains("\r\n\r\n")) { int n = s.Read(buf, 0, buf.Length); if (n <= 0) break; req.Append(Encoding.ASCII.GetString(buf, 0, n)); }
-                        if (req.ToString().StartsWith("HEAD")) reply = reply.Take(reply.Length - body).ToArray();
-                        s.Write(reply, 0, reply.Length);
-                    }
+                using (var c = l.AcceptTcpClient())
+                using (var s = c.GetStream())
+                {
+                    var req = new StringBuilder();
+                    var buf = new byte[4096];
+                    while (!req.ToString().Contains("\r\n\r\n")) { int n = s.Read(buf, 0, buf.Length); if (n <= 0) break; req.Append(Encoding.ASCII.GetString(buf, 0, n)); }
+                    if (req.ToString().StartsWith("HEAD")) reply = reply.Take(reply.Length - body).ToArray();
+                    s.Write(reply, 0, reply.Length);
+                }
                 l.Stop();
             }) { IsBackground = true }.Start();
             return "http://127.0.0.1:" + ((IPEndPoint)l.LocalEndpoint).Port + "/";
@@ -168,10 +167,10 @@ namespace TellaLio.Tests
         public void Net_ReadsTheStatusAndDateHeaderOfAnyAnswer()
         {
             const string date = "Date: Tue, 15 Dec 2026 05:00:00 GMT\r\n";
-            Assert.Equal(404, Net.Head(Serve("HTTP/1.1 404 Not Found\r\n", 0, 1), 5000));
-            Assert.Equal(200, Net.Head(Serve("HTTP/1.1 200 OK\r\n", 0, 1), 5000));
-            Assert.Equal(new DateTime(2026, 12, 15, 5, 0, 0, DateTimeKind.Utc), Net.ServerTime(Serve("HTTP/1.1 200 OK\r\n" + date, 0, 1)));
-            Assert.Equal(new DateTime(2026, 12, 15, 5, 0, 0, DateTimeKind.Utc), Net.ServerTime(Serve("HTTP/1.1 503 Busy\r\n" + date, 0, 1)));
+            Assert.Equal(404, Net.Head(Serve("HTTP/1.1 404 Not Found\r\n", 0), 5000));
+            Assert.Equal(200, Net.Head(Serve("HTTP/1.1 200 OK\r\n", 0), 5000));
+            Assert.Equal(new DateTime(2026, 12, 15, 5, 0, 0, DateTimeKind.Utc), Net.ServerTime(Serve("HTTP/1.1 200 OK\r\n" + date, 0)));
+            Assert.Equal(new DateTime(2026, 12, 15, 5, 0, 0, DateTimeKind.Utc), Net.ServerTime(Serve("HTTP/1.1 503 Busy\r\n" + date, 0)));
             var closed = new TcpListener(IPAddress.Loopback, 0);
             closed.Start();
             string none = "http://127.0.0.1:" + ((IPEndPoint)closed.LocalEndpoint).Port + "/";
@@ -187,14 +186,14 @@ namespace TellaLio.Tests
             var e = new Engine();
             var fetch = typeof(Engine).GetMethod("Fetch", BindingFlags.NonPublic | BindingFlags.Instance);
             string file = Path.Combine(H.Dir(), "setup.exe");
-            Assert.True((bool)fetch.Invoke(e, new object[] { Serve("HTTP/1.1 200 OK\r\n", 1000000, 1), file }));
+            Assert.True((bool)fetch.Invoke(e, new object[] { Serve("HTTP/1.1 200 OK\r\n", 1000000), file }));
             var pcts = new List<int>();
             Msg m;
             while (e.Q.TryDequeue(out m)) if (m.Kind == "status") pcts.Add(int.Parse(m.A.Split(' ')[1].TrimEnd('%')));
             Assert.Equal(100, pcts.Last());
             Assert.Equal(pcts.Count, pcts.Select(p => p / 10).Distinct().Count());
             Assert.DoesNotContain(pcts, p => p < 10);
-            Assert.False((bool)fetch.Invoke(e, new object[] { Serve("HTTP/1.1 200 OK\r\n", 99999, 1), file }));
+            Assert.False((bool)fetch.Invoke(e, new object[] { Serve("HTTP/1.1 200 OK\r\n", 99999), file }));
             Assert.Equal(99999, new FileInfo(file).Length);
         }
     }
