@@ -342,11 +342,13 @@ namespace TellaLio
 
         void HomeMainPress()
         {
-            // Three states: check first, then fix whatever is fixable, then, once nothing is left
-            // to fix, show the Steam linking guide.
+            // Four states: check first, then fix whatever is fixable, then check again while a row
+            // that the user must fix is still bad, then, once nothing is bad, show the Steam
+            // linking guide.
             if (!checkedOnce) { RunChecks(); return; }
             var pending = PendingFixes();
             if (pending.Count > 0) { RunFix(pending); return; }
+            if (rows.Values.Any(r => r.Status == "bad")) { RunChecks(); return; }
             OpenProblem(problems[0], 1);
         }
 

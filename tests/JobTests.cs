@@ -89,6 +89,11 @@ namespace TellaLio.Tests
                 H.Click(main);
                 H.Until(() => H.Count(H.Log(), "CHECK ") == 2);
                 Assert.Contains("เริ่ม: เอา Run as admin ออก → ตั้งเวลาไทย → ล้าง DNS → ลง FiveM → เปิด Steam" + NL, H.Log());
+                // Only the launcher row is left bad: the button checks again.
+                foreach (var r in H.All<CheckRow>(f)) r.Status = r.Id == "rockstar" ? "bad" : "ok";
+                H.Click(main);
+                Assert.Equal("run", H.Row(f, "rockstar").Status);
+                H.Until(() => H.Count(H.Log(), "CHECK ") == 3);
                 foreach (var r in H.All<CheckRow>(f)) r.Status = "ok";
                 H.Click(main);
                 var wiz = H.All<Wizard>(f).Single();
