@@ -113,8 +113,10 @@ namespace TellaLio
 
         private static bool HasGame(string dir)
         {
+            // A search that stops on a folder it cannot read may have missed the game, so it counts
+            // as finding it.
             try { foreach (string f in Directory.EnumerateFiles(dir, "GTA5.exe", SearchOption.AllDirectories)) return true; }
-            catch { }
+            catch { return true; }
             return false;
         }
 

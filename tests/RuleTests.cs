@@ -89,6 +89,20 @@ namespace TellaLio.Tests
             Assert.True(File.Exists(outside));
             Assert.False(Directory.Exists(Path.Combine(box, "Local/FiveM")));
 
+            // Run as nobody: a subfolder that cannot be searched may hold the game, so nothing goes.
+            string dir = H.Dir();
+            File.Copy(H.Exe, Path.Combine(dir, "TellaLio.exe"));
+            string kept = H.Put(dir, "box/Local/FiveM/a.txt", "x");
+            H.Put(dir, "box/Local/FiveM/locked/GTA5.exe", "x");
+            Process.Start("chmod", "-R a+rwX " + dir).WaitForExit();
+            Process.Start("chmod", "0 " + Path.Combine(dir, "box/Local/FiveM/locked")).WaitForExit();
+            var psi = new ProcessStartInfo("setpriv", "--reuid=65534 --regid=65534 --clear-groups mono " + Path.Combine(dir, "TellaLio.exe") + " --run=WipeFiveM") { UseShellExecute = false };
+            psi.EnvironmentVariables["TMPDIR"] = psi.EnvironmentVariables["HOME"] = dir;
+            psi.EnvironmentVariables["TELLALIO_SANDBOX"] = Path.Combine(dir, "box");
+            psi.EnvironmentVariables["TELLALIO_EXIT_WHEN_DONE"] = "1";
+            using (var p = Process.Start(psi)) Assert.True(p.WaitForExit(60000));
+            Assert.True(File.Exists(kept));
+
             // A sandbox whose path names the game: every target is refused.
             string named = Path.Combine(H.Box(), "GTAV");
             Env.Box = named;
