@@ -294,7 +294,8 @@ namespace TellaLio
 
             Theme.TextIn(g, Label, fT, Theme.Ink, new Rectangle(Theme.Px(14), Height - Theme.Px(52), Width - Theme.Px(50), Theme.Px(24)));
             Theme.TextIn(g, Sub, fD, Theme.Dim, new Rectangle(Theme.Px(14), Height - Theme.Px(27), Width - Theme.Px(50), Theme.Px(18)));
-            Theme.Text(g, "›", Theme.F(16, FontStyle.Bold), Hover ? Theme.Acc : Theme.Mute, Width - Theme.Px(30), Height - Theme.Px(52));
+            using (Font fA = Theme.F(16, FontStyle.Bold))
+                Theme.Text(g, "›", fA, Hover ? Theme.Acc : Theme.Mute, Width - Theme.Px(30), Height - Theme.Px(52));
         }
     }
 

@@ -180,6 +180,7 @@ namespace TellaLio
                 g.SetClip(new RectangleF(0, 0, W, 22));
                 using (var b = new SolidBrush(WinBar)) g.FillPath(b, top);
                 g.Clip = clip;
+                clip.Dispose();
             }
             using (var pen = new Pen(WinLine))
                 g.DrawLine(pen, 1, 22, W - 1, 22);
