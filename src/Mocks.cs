@@ -690,9 +690,9 @@ namespace TellaLio
             using (var pen = new Pen(Color.FromArgb(240, 70, 70), 2.5f))
                 g.DrawLine(pen, 140, 73, 296, 73);
 
-            Fill(g, Color.FromArgb(225, 60, 60), H, 170, 118, 18, 9);
+            Fill(g, Color.FromArgb(225, 60, 60), 196, 170, 118, 18, 9);
             TC(g, "ห้ามกดอันนี้", F(9, FontStyle.Bold), Color.White,
-               new RectangleF(H, 170, 118, 18));
+               new RectangleF(196, 170, 118, 18));
         }
 
         // ------------------------------------------ แจ้งปัญหาใน Discord
