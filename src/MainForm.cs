@@ -53,13 +53,13 @@ namespace TellaLio
             else
             {
                 int workH = Screen.PrimaryScreen.WorkingArea.Height;
-                // The window is 700 logical px tall, the same as HL. It is scaled up to at least
+                // The window is HL = 700 logical px tall. It is scaled up to at least
                 // 82% of the work area, then capped to fit with 16 px spare. Example at 96 dpi
                 // with a 1040 px work area: 1040 × 0.82 / 700 ≈ 1.22, under the cap of 1024 / 700
                 // ≈ 1.46, so S becomes 1.22. With a 680 px work area, S starts at 1 and is then
                 // cut to 664 / 700 ≈ 0.95.
-                Theme.S = Math.Max(Theme.S, workH * 0.82f / 700f);
-                if (700f * Theme.S > workH - 16) Theme.S = (workH - 16) / 700f;
+                Theme.S = Math.Max(Theme.S, workH * 0.82f / HL);
+                if (HL * Theme.S > workH - 16) Theme.S = (workH - 16f) / HL;
             }
             var families = new InstalledFontCollection().Families.Select(f => f.Name).ToList();
             if (!families.Contains(Theme.FontName)) Theme.FontName = "Tahoma";
@@ -196,7 +196,7 @@ namespace TellaLio
                 // invalidates.
                 g.DrawLine(pl, Theme.Px(24), Theme.Px(670), ClientSize.Width - Theme.Px(24), Theme.Px(670));
             }
-            Theme.Text(g, "v1.0.0", fBar, Theme.Mute, Theme.Px(462), Theme.Px(12));
+            Theme.Text(g, "v" + Program.Version, fBar, Theme.Mute, Theme.Px(462), Theme.Px(12));
             if (Env.Test)
                 Theme.Text(g, "ทดสอบ", fBar, Theme.Warn, Theme.Px(416), Theme.Px(12));
             if (logo != null)

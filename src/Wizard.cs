@@ -49,7 +49,7 @@ public class Wizard : Surface
         float dw = Theme.Px(7), gap = Theme.Px(5);
         // Dots are right-aligned so the last one ends 18px from the right edge. With 4 steps at
         // Px(n)=n and Width 400, x = 400-18-4*12+5 = 339 and the last dot spans 375 to 382.
-        float x = Width - Theme.Px(18) - P.Steps.Count * (dw + gap) + gap;
+        float x = Width - Theme.Px(padx) - P.Steps.Count * (dw + gap) + gap;
         for (int i = 0; i < P.Steps.Count; i++)
         {
             using (SolidBrush b = new SolidBrush(i == Index ? Theme.Acc : (i < Index ? Theme.Mute : Theme.Line)))
