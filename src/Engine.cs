@@ -418,8 +418,7 @@ namespace TellaLio
             var found = new List<string[]>();
             // Both registry views are scanned, because 32-bit installers register under the 32-bit
             // view on 64-bit Windows.
-            RegistryView[]rvs = { RegistryView.Registry64, RegistryView.Registry32 };
-            foreach (RegistryView rv in rvs)
+            foreach (RegistryView rv in new[] { RegistryView.Registry64, RegistryView.Registry32 })
             {
                 try
                 {

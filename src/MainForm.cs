@@ -273,16 +273,14 @@ namespace TellaLio
                     new { Pic = "rs_error",  L = "ล็อกอิน Rockstar ไม่ได้", S = "Sorry, we are unable to handle…", P = 3, X = 305, Y = 374 } };
             foreach (var s in cards)
             {
-                int pi = s.P;
                 var c = Add(start, new CPicCard
                 {
                     Pic = s.Pic, Label = s.L, Sub = s.S,
                     OnPress = () =>
                     {
-                        Problem q = problems[pi];
                         // Problem 0 opens at its second step (index 1). The other cards open at
                         // their first step.
-                        OpenProblem(q, pi == 0 ? 1 : 0);
+                        OpenProblem(problems[s.P], s.P == 0 ? 1 : 0);
                     }
                 });
                 c.Place(s.X, s.Y, 271, 200);
@@ -315,8 +313,7 @@ namespace TellaLio
                 var row = Add(home, new CheckRow { Id = def[0], Title = def[1], FixStep = def[2] });
                 row.Place(24, 202 + i * 58, 552, 50);
                 var fix = new CButton { Style = BStyle.Small, Title = def[3], Locked = () => E.Busy, Visible = false };
-                string step = def[2];
-                fix.OnPress = () => RunFix(new[] { step });
+                fix.OnPress = () => RunFix(new[] { def[2] });
                 // The fix button is right-aligned inside the row, 108 px in from its right edge.
                 fix.SetBounds(row.Width - Theme.Px(108), Theme.Px(10), Theme.Px(96), Theme.Px(30));
                 fix.BackColor = Theme.Card;
@@ -544,29 +541,29 @@ namespace TellaLio
             c.Steps.Add(new PStep("failed", "ยังขึ้น Failed อีก: รอ 10-30 นาทีแล้วลองใหม่ ปัญหานี้อยู่ที่ระบบของ FiveM เซิร์ฟเราแก้แทนไม่ได้")
                 .With("ทักแอดมิน", () => E.OpenUrlNow("https://invite.example/harbor-city")));
 
-            var dd = new Problem { Title = "ล็อกอิน Rockstar ไม่ได้", Short = "unable to handle request" };
-            dd.Steps.Add(new PStep("rs_error", "ขึ้นแบบนี้ตอนล็อกอิน Rockstar ส่วนมากเพราะเวลาในเครื่องไม่ตรง"));
-            dd.Steps.Add(new PStep("win_time", "กดปุ่มด้านล่าง โปรแกรมจะตั้งเขตเวลาเป็น Bangkok เปิดตั้งเวลาอัตโนมัติ และซิงก์เวลาให้")
+            var d = new Problem { Title = "ล็อกอิน Rockstar ไม่ได้", Short = "unable to handle request" };
+            d.Steps.Add(new PStep("rs_error", "ขึ้นแบบนี้ตอนล็อกอิน Rockstar ส่วนมากเพราะเวลาในเครื่องไม่ตรง"));
+            d.Steps.Add(new PStep("win_time", "กดปุ่มด้านล่าง โปรแกรมจะตั้งเขตเวลาเป็น Bangkok เปิดตั้งเวลาอัตโนมัติ และซิงก์เวลาให้")
                 .With("ตั้งเวลาให้", () => StartSteps(new[] { "Time" }, false)));
-            dd.Steps.Add(new PStep("close_rs", "ปิด Rockstar ให้สนิท แล้วเปิด Rockstar Games Launcher ล็อกอินใหม่")
+            d.Steps.Add(new PStep("close_rs", "ปิด Rockstar ให้สนิท แล้วเปิด Rockstar Games Launcher ล็อกอินใหม่")
                 .With("ปิด Rockstar ให้", () => StartSteps(new[] { "CloseRockstar" }, false)));
-            dd.Steps.Add(new PStep("rs_lang", "ยังไม่ได้: ถอนติดตั้ง Rockstar Games Launcher กับ Rockstar Games SDK แล้วลงใหม่ ตอนติดตั้ง หน้าเลือกภาษาให้เลือกภาษาที่ไม่เคยใช้ ถ้ายังไม่หาย ทำซ้ำโดยเปลี่ยนภาษาไปเรื่อย ๆ")
+            d.Steps.Add(new PStep("rs_lang", "ยังไม่ได้: ถอนติดตั้ง Rockstar Games Launcher กับ Rockstar Games SDK แล้วลงใหม่ ตอนติดตั้ง หน้าเลือกภาษาให้เลือกภาษาที่ไม่เคยใช้ ถ้ายังไม่หาย ทำซ้ำโดยเปลี่ยนภาษาไปเรื่อย ๆ")
                 .With("ถอน + ลง Rockstar ใหม่", () =>
                 {
                     if (Ask(RockstarWarn + "\n\nทำเลยไหม?"))
                         StartSteps(new[] { "UninstallRockstar", "WipeRockstar", "InstallRockstar" }, false);
                 }));
-            dd.Steps.Add(new PStep("vpn", "ยังไม่ได้อีก: เปิด VPN แล้วล็อกอิน Rockstar ครั้งเดียว ติ๊ก Auto Sign In จากนั้นปิด VPN ก่อนเข้าเซิร์ฟ")
+            d.Steps.Add(new PStep("vpn", "ยังไม่ได้อีก: เปิด VPN แล้วล็อกอิน Rockstar ครั้งเดียว ติ๊ก Auto Sign In จากนั้นปิด VPN ก่อนเข้าเซิร์ฟ")
                 .With("โหลด VPN ฟรี (WARP)", () => E.OpenUrlNow("https://one.one.one.one/")));
 
-            var ee = new Problem { Title = "เข้าได้แต่ตัวละครหาย", Short = "ขึ้นสร้างตัวละครใหม่" };
-            ee.Steps.Add(new PStep("steam", "อย่าเพิ่งสร้างตัวละครใหม่ ออกจากเกมก่อน แล้วเช็กว่า Steam ที่เปิดอยู่เป็นบัญชีเดิมที่เคยเล่น ถ้าไม่ใช่ให้สลับบัญชีแล้วเข้าใหม่"));
-            ee.Steps.Add(new PStep("discord", "ถ้าบัญชีถูกแล้วยังหาย ทักแอดมินในดิสคอร์ด บอกว่าลองอะไรไปแล้ว และแนบรูปหน้า Settings > Account")
+            var e = new Problem { Title = "เข้าได้แต่ตัวละครหาย", Short = "ขึ้นสร้างตัวละครใหม่" };
+            e.Steps.Add(new PStep("steam", "อย่าเพิ่งสร้างตัวละครใหม่ ออกจากเกมก่อน แล้วเช็กว่า Steam ที่เปิดอยู่เป็นบัญชีเดิมที่เคยเล่น ถ้าไม่ใช่ให้สลับบัญชีแล้วเข้าใหม่"));
+            e.Steps.Add(new PStep("discord", "ถ้าบัญชีถูกแล้วยังหาย ทักแอดมินในดิสคอร์ด บอกว่าลองอะไรไปแล้ว และแนบรูปหน้า Settings > Account")
                 .With("เปิดดิสคอร์ด", () => E.OpenUrlNow("https://invite.example/harbor-city")));
 
             // List order is part of the contract. Start cards use indexes 0..3, TELLALIO_PROB
             // indexes into this list, and several places open problems[0].
-            return new List<Problem> { a, b, c, dd, ee };
+            return new List<Problem> { a, b, c, d, e };
         }
 
         void BuildTools()

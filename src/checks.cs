@@ -82,8 +82,7 @@ namespace TellaLio
             List<string> ra = new List<string>();
             // Both per-user and machine-wide layers are read. The same exe can appear in both, so
             // Distinct below drops repeats.
-            RegistryKey[] hives = new RegistryKey[] { Registry.CurrentUser, Registry.LocalMachine };
-            foreach (RegistryKey hive in hives)
+            foreach (RegistryKey hive in new[] { Registry.CurrentUser, Registry.LocalMachine })
             {
                 try
                 {
@@ -107,8 +106,7 @@ namespace TellaLio
             {
                 // This fallback runs only when FiveM is not in the default folder. Any shortcut
                 // whose target file exists counts.
-                string[] fvLnks = new string[] { Path.Combine(P.Desk, "FiveM.lnk"), Path.Combine(P.Start, "FiveM.lnk") };
-                foreach (string l in fvLnks)
+                foreach (string l in new[] { Path.Combine(P.Desk, "FiveM.lnk"), Path.Combine(P.Start, "FiveM.lnk") })
                 {
                     string tgt = Shortcut.Target(l);
                     if (!string.IsNullOrEmpty(tgt) && File.Exists(tgt)) fv = true;
