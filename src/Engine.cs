@@ -52,7 +52,7 @@ namespace TellaLio
             try { return p.MainModule.FileName; } catch { return null; }
         }
 
-        private void KillWhere(string desc, System.Func<Process, bool> match)
+        private void KillWhere(string desc, Func<Process, bool> match)
         {
             if (SysSkip("ปิดโปรแกรม " + desc)) return;
             int n = 0;
@@ -309,7 +309,7 @@ namespace TellaLio
             if (SysSkip("เปิด Steam")) return true;
             Thread.Sleep(1000);
             // Processes whose state cannot be read count as not running.
-            bool alive = System.Diagnostics.Process.GetProcessesByName("steam").Any(x => { try { return !x.HasExited; } catch { return false; } });
+            bool alive = Process.GetProcessesByName("steam").Any(x => { try { return !x.HasExited; } catch { return false; } });
             if (alive) { Log("  Steam เปิดอยู่แล้ว ดูให้ล็อกอินเรียบร้อย"); return true; }
             try { Process.Start("explorer.exe", "\"steam://open/main\""); Log("  กำลังเปิด Steam ล็อกอินให้เรียบร้อย"); return true; }
             catch (Exception e) { Log("  ! " + e.Message, "bad"); return false; }

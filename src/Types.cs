@@ -2,11 +2,8 @@ using System;
 using System.Drawing;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
 using System.Security.Principal;
 using System.Windows.Forms;
-using System.Security.Cryptography;
-using Microsoft.Win32;
 
 namespace TellaLio
 {
@@ -69,12 +66,12 @@ public class Paths
     }
     else
     {
-      p.Local = Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
-      p.Roam = Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
-      p.Docs = Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
-      p.Desk = Environment.GetFolderPath(System.Environment.SpecialFolder.DesktopDirectory);
-      p.PF = Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles);
-      p.PF86 = Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFilesX86);
+      p.Local = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+      p.Roam = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+      p.Docs = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+      p.Desk = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
+      p.PF = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
+      p.PF86 = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);
       p.RegCfx = @"Software\CitizenFX"; p.RegLayers = @"Software\Microsoft\Windows NT\CurrentVersion\AppCompatFlags\Layers";
     }
     // Start is built from Roam after either branch, so in sandbox mode it lands under the
